@@ -1,0 +1,5 @@
+namespace Maintenance
+{
+    using BELLERO.Common;
+
+}
