@@ -243,7 +243,7 @@ namespace Install {
 			string moname = Path.GetFileNameWithoutExtension(file);
 			// Delete is given the name without extension, so every native image of that assembly
 			// name is targeted.
-			ProcessStartInfo pi = new ProcessStartInfo(ngen_path + "ngen.exe ", "/delete \"" + moname + "\"");
+			ProcessStartInfo pi = new ProcessStartInfo(ngen_path + "ngen.exe", "/delete \"" + moname + "\"");
 			pi.WindowStyle = ProcessWindowStyle.Hidden;
 			Console.WriteLine(pi.FileName + " " + pi.Arguments);
 

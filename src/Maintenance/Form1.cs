@@ -290,7 +290,7 @@ namespace Maintenance
 
 			an_list.List = inst.GetAssemblyNameList();
 			//バインド状態の更新
-			this.BindingContext[an_list].Refresh();
+			((CurrencyManager)this.BindingContext[an_list]).Refresh();
 			
 			System.IO.Directory.SetCurrentDirectory(current);
 		}
@@ -317,7 +317,7 @@ namespace Maintenance
 							inst.run_ngen(sFile);
 
 							//バインド状態の更新
-							this.BindingContext[an_list].Refresh();
+							((CurrencyManager)this.BindingContext[an_list]).Refresh();
 
 							//再表示
 							this.Update();

@@ -216,7 +216,8 @@ namespace Maintenance
 
                 this.talsarel_list.List = paths;
 
-                ((CurrencyManager)this.BindingContext[talsarel_list]).Refresh();
+                this.dataGrid1.DataSource = null;
+                this.dataGrid1.DataSource = this.talsarel_list;
 
                 if (list.Count == 0)
                 {

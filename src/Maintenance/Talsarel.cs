@@ -3,6 +3,7 @@ namespace Maintenance
     using System;
     using System.Collections.Generic;
     using System.Runtime;
+    using BELLERO.Common;
 
     [Serializable]
     public class TalsarelInfo

@@ -1,5 +1,0 @@
-namespace Maintenance
-{
-    using BELLERO.Common;
-
-}
