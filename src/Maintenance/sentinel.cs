@@ -40,7 +40,7 @@ namespace Maintenance
             {
                 System.Console.WriteLine(e);
 
-                sc.Close();
+                sc.Dispose();
                 if (ServiceName != "SentinelProtectionServer")
                 {
                     ServiceName = "SentinelProtectionServer";

@@ -49,7 +49,7 @@ namespace Maintenance
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                sc.Close();
+                sc.Dispose();
                 return null;
             }
 

@@ -1,0 +1,40 @@
+using System.IO;
+using BELLERO.Common;
+using Xunit;
+
+namespace Maintenance.Tests
+{
+    public class ServiceTests
+    {
+        [Fact]
+        public void InstallRegistersComponentsAndServiceAndUnInstallTakesThemBack()
+        {
+            string app = Folders.App, log = Path.Combine(app, "Error.LOG"), exe = Path.Combine(app, "BELLERO.Service.exe");
+            Comm.SetAppPath(app);
+            File.Delete(log);
+
+            Assert.True(service.Install("SeibiTalsarel", "BELLERO.Service.exe", "BELLERO.Server.dll"));
+            string text = File.ReadAllText(log);
+            Assert.Contains("[" + Path.Combine(app, "BELLERO.Server.DLL") + "]", text);
+            Assert.Contains("Registered component BELLERO.Server.S", text);
+            Assert.DoesNotContain("BELLERO.Common", text);
+            Assert.Contains("Service SeibiTalsarel installed: " + exe, text);
+            Assert.Equal(exe, Form1.GetServicePath("SeibiTalsarel"));
+
+            File.Delete(log);
+            service.UnInstall("SeibiTalsarel", "BELLERO.Service.exe", "BELLERO.Server.dll");
+            text = File.ReadAllText(log);
+            Assert.True(text.IndexOf("Service SeibiTalsarel removed") < text.IndexOf("Unregistered component BELLERO.Server.S"));
+            Assert.Equal("", Form1.GetServicePath("SeibiTalsarel"));
+        }
+
+        [Fact]
+        public void InstallWithoutTheServiceExeRunsNothing()
+        {
+            string folder = Folders.New("SeibiTalsarel.exe");
+            Comm.SetAppPath(folder);
+            Assert.False(service.Install("SeibiTalsarel", "BELLERO.Service.exe", "BELLERO.Server.dll"));
+            Assert.False(File.Exists(Path.Combine(folder, "Error.LOG")));
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BELLERO.Common;
+using Xunit;
+
+namespace Maintenance.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void Form1TakesTheOnlyInstallationAndShowsIt()
+        {
+            string folder = Folders.New("SeibiTalsarel.exe");
+            Folders.Register(folder);
+            using (Form1 form = new Form1())
+            {
+                form.Show();
+                Assert.Matches(@"  Version \d+(\.\d+)*$", form.Text);
+                Assert.Equal(folder, form.Controls.Find("target", false)[0].Text);
+            }
+            Assert.Equal(folder, Comm.AppPath());
+        }
+
+        [Fact]
+        public void Form2ListsFoldersWithAProgramAndOkTakesTheCurrentRow()
+        {
+            string client = Folders.New("SeibiTalsarel.exe"), service = Folders.New("BELLERO.Service.exe");
+            Folders.Register(client, Path.Combine(client, "gone"), Folders.New("other.exe"), service);
+            using (Form2 form = new Form2())
+            {
+                form.Show();
+                DataGrid grid = (DataGrid)form.Controls.Find("dataGrid1", false)[0];
+                Assert.Equal(new[] { client, service }, ((tblTalsarelInfo)grid.DataSource).List.Select(info => info.Path));
+                grid.CurrentRowIndex = 1;
+                ((Button)form.Controls.Find("button1", false)[0]).PerformClick();
+            }
+            Assert.Equal(service, Comm.AppPath());
+        }
+
+        [Fact]
+        public void Form2WithNoInstallationClosesAndLeavesTheAppPath()
+        {
+            Folders.Register();
+            Comm.SetAppPath("/before");
+            using (Form2 form = new Form2())
+            {
+                form.Show();
+                Assert.False(form.Visible);
+            }
+            Assert.Equal("/before", Comm.AppPath());
+        }
+    }
+}
