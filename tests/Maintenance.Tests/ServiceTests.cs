@@ -1,4 +1,5 @@
 using System.IO;
+using System.ServiceProcess;
 using BELLERO.Common;
 using Xunit;
 
@@ -35,6 +36,17 @@ namespace Maintenance.Tests
             Comm.SetAppPath(folder);
             Assert.False(service.Install("SeibiTalsarel", "BELLERO.Service.exe", "BELLERO.Server.dll"));
             Assert.False(File.Exists(Path.Combine(folder, "Error.LOG")));
+        }
+
+        [Fact]
+        public void ServiceControlTakesTheNoSuchServicePathWhereNoManagerAnswers()
+        {
+            Assert.Equal(default(ServiceControllerStatus), service.Check("SeibiTalsarel"));
+            service.Start("SeibiTalsarel");
+            service.Stop("SeibiTalsarel");
+            Assert.Equal((ServiceControllerStatus)0, sentinel.Check());
+            sentinel.Start();
+            sentinel.Stop();
         }
     }
 }

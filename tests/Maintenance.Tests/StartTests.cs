@@ -50,5 +50,18 @@ namespace Maintenance.Tests
             }
             Assert.Equal("/before", Comm.AppPath());
         }
+
+        [Fact]
+        public void ProgressDialogOpensAndTakesItsCallerUpdates()
+        {
+            using (frmMsg form = new frmMsg())
+            {
+                form.Show();
+                form.lbMessage.Text = "処理中";
+                form.progressBar1.Value = 50;
+                form.progressBar2.Value = 100;
+                Assert.True(form.Visible);
+            }
+        }
     }
 }
