@@ -1,27 +1,58 @@
-// Stand-in for the .NET Framework's ngen.exe (the native image generator) on a host without Windows,
-// where Mono compiles as it runs: it loads the assembly and says a native image was made for it, or
-// with /delete that the images of the name were removed.
+// Stand-in for the .NET Framework's ngen.exe (the native image generator) on a host without Windows.
+// It hands the assembly on to Mono's AOT compiler (mono --aot), which makes the native image, and keeps
+// one image per assembly simple name in the image store NativeImages/ in this folder; /delete NAME
+// removes that name's image from the store.
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 
 static class ngen
 {
     static int Main(string[] args)
     {
+        string store = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NativeImages");
         if (args.Length > 1 && args[0].ToLower() == "/delete")
         {
-            Console.WriteLine("ngen: native images of {0} removed", args[1]);
+            string image = Path.Combine(store, args[1] + ".so");
+            if (!File.Exists(image))
+            {
+                Console.WriteLine("ngen: no native image of {0}", args[1]);
+                return 0;
+            }
+            File.Delete(image);
+            Console.WriteLine("ngen: native image of {0} removed: {1}", args[1], image);
             return 0;
         }
+        Assembly asm;
         try
         {
-            Console.WriteLine("ngen: native image made for {0}", Assembly.LoadFrom(args[0]).FullName);
-            return 0;
+            asm = Assembly.LoadFrom(Path.GetFullPath(args[0]));
         }
         catch (Exception ex)
         {
             Console.WriteLine("ngen: {0}: {1}", args[0], ex.Message);
             return 1;
         }
+        Directory.CreateDirectory(store);
+        string outfile = Path.Combine(store, asm.GetName().Name + ".so");
+        ProcessStartInfo pi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
+            "--aot=outfile=\"" + outfile + "\" \"" + asm.Location + "\"");
+        pi.UseShellExecute = false;
+        pi.RedirectStandardOutput = true;
+        pi.RedirectStandardError = true;
+        pi.WorkingDirectory = Path.GetDirectoryName(asm.Location);
+        using (Process aot = Process.Start(pi))
+        {
+            string output = aot.StandardOutput.ReadToEnd() + aot.StandardError.ReadToEnd();
+            aot.WaitForExit();
+            if (aot.ExitCode != 0)
+            {
+                Console.WriteLine("ngen: {0}: native image not made:\n{1}", asm.Location, output);
+                return aot.ExitCode;
+            }
+        }
+        Console.WriteLine("ngen: native image made for {0}: {1}", asm.FullName, outfile);
+        return 0;
     }
 }
