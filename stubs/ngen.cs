@@ -44,7 +44,9 @@ static class ngen
         pi.WorkingDirectory = Path.GetDirectoryName(asm.Location);
         using (Process aot = Process.Start(pi))
         {
-            string output = aot.StandardOutput.ReadToEnd() + aot.StandardError.ReadToEnd();
+            // stderr is read alongside stdout, so that neither pipe can fill while the other is read.
+            System.Threading.Tasks.Task<string> errors = aot.StandardError.ReadToEndAsync();
+            string output = aot.StandardOutput.ReadToEnd() + errors.Result;
             aot.WaitForExit();
             if (aot.ExitCode != 0)
             {
