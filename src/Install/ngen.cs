@@ -221,6 +221,7 @@ namespace Install {
 			try {
 				p = Process.Start(pi);
 				p.WaitForExit();
+				p.Dispose();
 				// _reg becomes 1 once ngen has exited, whatever its exit code; -1 means it was
 				// never recorded.
 				ngen_ret = 1;
@@ -251,6 +252,7 @@ namespace Install {
 			try {
 				p = Process.Start(pi);
 				p.WaitForExit();
+				p.Dispose();
 			}
 			catch(Exception e) {
 				throw e;
