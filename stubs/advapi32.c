@@ -2,7 +2,9 @@
    The installed services are the lines "name<TAB>start type<TAB>binary path" of services.txt in
    this library's folder, which the InstallUtil.exe stand-in writes. */
 #include "wide.h"
+#include <fcntl.h>
 #include <strings.h>
+#include <unistd.h>
 
 typedef struct {
     uint32_t dwServiceType, dwStartType, dwErrorControl;
@@ -11,7 +13,20 @@ typedef struct {
     wchar16 *lpDependencies, *lpServiceStartName, *lpDisplayName;
 } QUERY_SERVICE_CONFIGW;
 
-static int manager;
+/* A handle owns an open descriptor, as a Windows handle owns a kernel object, so a handle left open
+   shows among the process's open descriptors. A service handle also holds the service's name. */
+typedef struct {
+    int fd;
+    char *name;
+} sc_handle;
+
+static sc_handle *open_handle(char *name)
+{
+    sc_handle *h = malloc(sizeof *h);
+    h->fd = open("/dev/null", O_RDONLY);
+    h->name = name;
+    return h;
+}
 
 /* Finds the service in the store; gives its start type and binary path, or 0 when it isn't there. */
 static int lookup(const char *name, unsigned *start, char *path, size_t size)
@@ -41,15 +56,15 @@ static int lookup(const char *name, unsigned *start, char *path, size_t size)
 
 void *OpenSCManagerW(const wchar16 *machine, const wchar16 *database, uint32_t access)
 {
-    return &manager;
+    return open_handle(NULL);
 }
 
-/* The handle of a service is its name, or NULL when the store doesn't hold it. */
+/* The handle of a service, or NULL when the store doesn't hold it. */
 void *OpenServiceW(void *scm, const wchar16 *name, uint32_t access)
 {
     char *service = to_utf8(name);
     if (lookup(service, NULL, NULL, 0))
-        return service;
+        return open_handle(service);
     free(service);
     return NULL;
 }
@@ -61,7 +76,7 @@ int QueryServiceConfigW(void *service, QUERY_SERVICE_CONFIGW *config, uint32_t s
     unsigned start;
     wchar16 *strings = (wchar16 *)(config + 1);
     int room = ((int)size - (int)sizeof *config) / 2, n;
-    if (!lookup(service, &start, path, sizeof path))
+    if (!lookup(((sc_handle *)service)->name, &start, path, sizeof path))
         return 0;
     *needed = sizeof *config + 2 * (strlen(path) + 2);
     if (room < (int)strlen(path) + 2)
@@ -80,7 +95,9 @@ int QueryServiceConfigW(void *service, QUERY_SERVICE_CONFIGW *config, uint32_t s
 
 int CloseServiceHandle(void *handle)
 {
-    if (handle != &manager)
-        free(handle);
+    sc_handle *h = handle;
+    close(h->fd);
+    free(h->name);
+    free(h);
     return 1;
 }

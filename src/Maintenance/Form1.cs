@@ -361,7 +361,7 @@ namespace Maintenance
 					statStr = "一時停止";
 					break;
 				case ServiceControllerStatus.PausePending:
-					statStr = "再開しています";
+					statStr = "一時停止しています";
 					break;
 				case ServiceControllerStatus.Running:
 					statStr = "開始";
@@ -443,7 +443,8 @@ namespace Maintenance
 
 					if (result == false )
 					{
-						int err = GetLastError();
+						int err = Marshal.GetLastWin32Error();
+						MessageBox.Show(new Win32Exception(err).Message);
 					}
 
 					// The service handle is closed before the manager handle it was opened from.
@@ -489,9 +490,12 @@ namespace Maintenance
 					// before FreeHGlobal. Freeing first would read released memory.
 					Marshal.PtrToStructure(QueryServiceConfigResultPointer, qsc);
 					Marshal.FreeHGlobal(QueryServiceConfigResultPointer);
+					CloseServiceHandle(hService);
+					CloseServiceHandle(hSCManager);
 					return qsc.dwStartType;
 
 				}
+				CloseServiceHandle(hSCManager);
 			}
 
 			// Returns 0 when the manager or the service cannot be opened. ServiceStatus2ToString
@@ -527,8 +531,11 @@ namespace Maintenance
 					QUERY_SERVICE_CONFIG qsc = new QUERY_SERVICE_CONFIG();
 					Marshal.PtrToStructure(QueryServiceConfigResultPointer, qsc);
 					Marshal.FreeHGlobal(QueryServiceConfigResultPointer);
+					CloseServiceHandle(hService);
+					CloseServiceHandle(hSCManager);
 					return qsc.lpBinaryPathName;
 				}
+				CloseServiceHandle(hSCManager);
 			}
 
 			// Returns an empty string when the manager or the service cannot be opened.

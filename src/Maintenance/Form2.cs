@@ -167,11 +167,12 @@ namespace Maintenance
             try
             {
                 ArrayList list = new ArrayList();
-                // CreateSubKey creates the key if it is absent and needs write access to HKLM. A
-                // failure is swallowed by the outer catch and leaves the list empty.
-                RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\JALVATEC\\SeibiTalsarel\\Setup");
+                // The key is opened for reading only, so no write access to HKLM is needed. A
+                // missing key means no installation, as an empty one does.
+                RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\JALVATEC\\SeibiTalsarel\\Setup");
                 if (key == null)
                 {
+                    this.Close();
                     return;
                 }
 
@@ -230,14 +231,21 @@ namespace Maintenance
                     this.Close();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("整備システムの検索中にエラーが発生しました。\r\n" + ex.Message);
             }
 
         }
 
 		private void button1_Click(object sender, System.EventArgs e)
         {
+            // With no rows the form closes and the app path stays.
+            if (dataGrid1.BindingContext[dataGrid1.DataSource, dataGrid1.DataMember].Count == 0)
+            {
+                this.Close();
+                return;
+            }
             // The grid's current row decides which folder becomes the app path.
             object obj = dataGrid1.BindingContext[dataGrid1.DataSource,
                 dataGrid1.DataMember].Current;

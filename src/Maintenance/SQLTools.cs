@@ -33,9 +33,11 @@ namespace Maintenance
             Assembly asmConnectionInfo;
             Assembly asmSmo;
             Assembly asmSqlEnum;
-            // If no SMO version loads, all three assemblies stay null and the GetType call below
-            // throws.
-            SQLTools.GetSmoAssembly(out asmConnectionInfo, out asmSmo, out asmSqlEnum);
+            // If no SMO version loads, there is nothing to run the command with.
+            if (!SQLTools.GetSmoAssembly(out asmConnectionInfo, out asmSmo, out asmSqlEnum))
+            {
+                return false;
+            }
 
 
             Type tServerConnection = asmConnectionInfo.GetType("Microsoft.SqlServer.Management.Common.ServerConnection");
@@ -127,7 +129,11 @@ namespace Maintenance
             Assembly asmConnectionInfo;
             Assembly asmSmo;
             Assembly asmSqlEnum;
-            SQLTools.GetSmoAssembly(out asmConnectionInfo, out asmSmo, out asmSqlEnum);
+            // Null when no SMO version loads, or below when the database is not on the server.
+            if (!SQLTools.GetSmoAssembly(out asmConnectionInfo, out asmSmo, out asmSqlEnum))
+            {
+                return null;
+            }
 
 
             Type tServerConnection = asmConnectionInfo.GetType("Microsoft.SqlServer.Management.Common.ServerConnection");
@@ -167,6 +173,10 @@ namespace Maintenance
 
             PropertyInfo propertyInfo1 = allDatabases.GetType().GetProperty("Item", new Type[] { indextype });
             item = propertyInfo1.GetValue(allDatabases, objDBName);
+            if (item == null)
+            {
+                return null;
+            }
 
             Object tableObject;
 

@@ -59,9 +59,15 @@ namespace Maintenance
                 return;
             // Only a stopped service is started and only a running one stopped; other states such
             // as pending are left alone.
-            if (sc.Status == ServiceControllerStatus.Stopped)
-                sc.Start();
-            sc.Close();
+            try
+            {
+                if (sc.Status == ServiceControllerStatus.Stopped)
+                    sc.Start();
+            }
+            finally
+            {
+                sc.Close();
+            }
         }
         public static void Stop()
         {
@@ -79,9 +85,8 @@ namespace Maintenance
             // service was found.
             if (sc == null)
                 return 0;
-            // Status is read after Close, which may reopen the handle to query it.
-            sc.Close();
             ServiceControllerStatus res = sc.Status;
+            sc.Close();
             return res;
         }
     }

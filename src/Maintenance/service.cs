@@ -66,15 +66,20 @@ namespace Maintenance
                 return;
             }
 
-            // サービスの起動
-            if (sc.Status == ServiceControllerStatus.Stopped)
+            try
             {
-                // Only a Stopped service is started, and the call does not wait for Running.
-                // Pending or paused states are left alone.
-                sc.Start();
+                // サービスの起動
+                if (sc.Status == ServiceControllerStatus.Stopped)
+                {
+                    // Only a Stopped service is started, and the call does not wait for Running.
+                    // Pending or paused states are left alone.
+                    sc.Start();
+                }
             }
-
-            sc.Close();
+            finally
+            {
+                sc.Close();
+            }
         }
 
         public static void Stop(string ServiceName)
@@ -154,6 +159,7 @@ namespace Maintenance
                     Comm.WriteLog("\r\n" + OutString);
 
                     int ec = p.ExitCode;
+                    p.Dispose();
 
                     if (ec != 0)
                     {
@@ -224,6 +230,7 @@ namespace Maintenance
                     Comm.WriteLog("\r\n" + OutString);
 
                     int ec = p.ExitCode;
+                    p.Dispose();
 
                     if (ec != 0)
                     {
@@ -509,6 +516,10 @@ namespace Maintenance
                                 "\r\n Args:"+p.StartInfo.Arguments+
                                 "\r\n"+ex.Message );
                 throw ex;
+            }
+            finally
+            {
+                p.Dispose();
             }
         }
     }

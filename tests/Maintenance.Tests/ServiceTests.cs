@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.ServiceProcess;
 using BELLERO.Common;
@@ -20,13 +21,24 @@ namespace Maintenance.Tests
             Assert.Contains("Registered component BELLERO.Server.S", text);
             Assert.DoesNotContain("BELLERO.Common", text);
             Assert.Contains("Service SeibiTalsarel installed: " + exe, text);
+            int open = OpenDescriptors();
             Assert.Equal(exe, Form1.GetServicePath("SeibiTalsarel"));
+            Assert.Equal(open, OpenDescriptors());
 
             File.Delete(log);
             service.UnInstall("SeibiTalsarel", "BELLERO.Service.exe", "BELLERO.Server.dll");
             text = File.ReadAllText(log);
             Assert.True(text.IndexOf("Service SeibiTalsarel removed") < text.IndexOf("Unregistered component BELLERO.Server.S"));
             Assert.Equal("", Form1.GetServicePath("SeibiTalsarel"));
+            Assert.Equal(open, OpenDescriptors());
+        }
+
+        /// <summary>The process's open descriptors, once garbage is finalized; each open service handle holds one.</summary>
+        static int OpenDescriptors()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            return Directory.GetFileSystemEntries("/proc/self/fd").Length;
         }
 
         [Fact]

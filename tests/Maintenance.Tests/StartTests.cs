@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BELLERO.Common;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Maintenance.Tests
@@ -46,6 +47,37 @@ namespace Maintenance.Tests
             using (Form2 form = new Form2())
             {
                 form.Show();
+                Assert.False(form.Visible);
+            }
+            Assert.Equal("/before", Comm.AppPath());
+
+            // No key at all: Form2 only reads HKLM, so the key stays absent.
+            Registry.LocalMachine.DeleteSubKeyTree("Software\\JALVATEC\\SeibiTalsarel\\Setup");
+            using (Form2 form = new Form2())
+            {
+                form.Show();
+                Assert.False(form.Visible);
+            }
+            Assert.Null(Registry.LocalMachine.OpenSubKey("Software\\JALVATEC\\SeibiTalsarel\\Setup"));
+            Assert.Equal("/before", Comm.AppPath());
+
+            // A value that is no folder name fails the scan; the grid stays empty and OK closes.
+            Folders.Register();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\JALVATEC\\SeibiTalsarel\\Setup"))
+                key.SetValue("Path01", 5);
+            Timer dismiss = new Timer { Interval = 200 };
+            dismiss.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(shown => !(shown is Form2)).ToArray())
+                    open.Close();
+            };
+            dismiss.Start();
+            using (Form2 form = new Form2())
+            {
+                form.Show();
+                dismiss.Stop();
+                Assert.True(form.Visible);
+                ((Button)form.Controls.Find("button1", false)[0]).PerformClick();
                 Assert.False(form.Visible);
             }
             Assert.Equal("/before", Comm.AppPath());
